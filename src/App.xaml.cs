@@ -1,0 +1,11 @@
+using System.Windows;
+
+namespace NMEAGEN
+{
+    /// <summary>
+    /// Opens MainWindow through StartupUri in App.xaml.
+    /// </summary>
+    public partial class App : Application
+    {
+    }
+}
