@@ -57,9 +57,12 @@ namespace nmeagen
 
         public void ClearAllMAP() => Call("clearAllMAP");
 
-        private static object[] Points(WGS84Coord[] coords)
+        /// <summary>
+        /// Typed as one object, so that Call sends the points as a single array argument.
+        /// </summary>
+        private static object Points(WGS84Coord[] coords)
         {
-            return coords.Select(c => (object)new { lat = c.Latitude, lon = c.Longitude }).ToArray();
+            return coords.Select(c => new { lat = c.Latitude, lon = c.Longitude }).ToArray();
         }
 
         /// <summary>
