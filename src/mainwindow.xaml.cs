@@ -183,10 +183,10 @@ namespace NMEAGEN
             if (!double.TryParse(tbSpeedKmh.Text?.Trim(),
                                 NumberStyles.Float,
                                 CultureInfo.InvariantCulture,
-                                out defaultSpeed))
+                                out defaultSpeed) || defaultSpeed <= 0.0)
             {
                 // TryParse writes 0 into its out value on failure, so the default has to be
-                // restored here.
+                // restored here. A speed of zero or less counts as unset, as it does in the page.
                 defaultSpeed = 30.0;
             }
 
@@ -388,7 +388,8 @@ namespace NMEAGEN
             if (gpsHz <= 0) gpsHz = 10;
 
             double defaultSpeed = 30.0;
-            if (!double.TryParse(tbSpeedKmh.Text?.Trim(), NumberStyles.Float, CultureInfo.InvariantCulture, out defaultSpeed))
+            // A step of zero or less would never reach the next point, so such a speed counts as unset.
+            if (!double.TryParse(tbSpeedKmh.Text?.Trim(), NumberStyles.Float, CultureInfo.InvariantCulture, out defaultSpeed) || defaultSpeed <= 0.0)
                 defaultSpeed = 30.0;
 
             // ✅ 입력한 KST 벽시계 시간 -> UTC 타임스탬프로 변환
