@@ -346,8 +346,8 @@ namespace NMEAGEN
                             string[] values = coordPair.Split(',');
                             if (values.Length >= 2)
                             {
-                                double longitude = double.Parse(values[0]);
-                                double latitude = double.Parse(values[1]);
+                                double longitude = double.Parse(values[0], CultureInfo.InvariantCulture);
+                                double latitude = double.Parse(values[1], CultureInfo.InvariantCulture);
                                 coords.Add(new WGS84Coord(latitude, longitude));
                             }
                         }
@@ -652,7 +652,16 @@ namespace NMEAGEN
 
             if (openFileDialog.ShowDialog(this) == true)
             {
-                var coords = GetCoordinatesFromKML(openFileDialog.FileName);
+                WGS84Coord[] coords;
+                try
+                {
+                    coords = GetCoordinatesFromKML(openFileDialog.FileName);
+                }
+                catch (Exception ex)
+                {
+                    MessageBox.Show(ex.ToString(), "Read KML Error", MessageBoxButton.OK, MessageBoxImage.Error);
+                    return;
+                }
 
                 if (coords == null || coords.Length == 0)
                 {
