@@ -234,14 +234,14 @@ namespace NMEAGEN
             // NMEA의 각 문장(Sentence) 은 $GPRMC 또는 $GPGGA와 같은 Header 필드로 시작한다.
             // Header(6 char) + Sep(1 ,)
 
-            string latDegree = $"{Math.Abs(latitude):00.00000},{(latitude >= 0 ? 'N' : 'S')}";
-            string lonDegree = $"{Math.Abs(longitude):000.00000},{(longitude >= 0 ? 'E' : 'W')}";
+            string latDegree = string.Create(CultureInfo.InvariantCulture, $"{Math.Abs(latitude):00.00000},{(latitude >= 0 ? 'N' : 'S')}");
+            string lonDegree = string.Create(CultureInfo.InvariantCulture, $"{Math.Abs(longitude):000.00000},{(longitude >= 0 ? 'E' : 'W')}");
 
             // 속력 knot로 변환
-            string speed = $"{speedkmh / 1.852:F3}";
+            string speed = string.Create(CultureInfo.InvariantCulture, $"{speedkmh / 1.852:F3}");
 
             // 방위각 degree
-            string deg = $"{degree:F2}";
+            string deg = string.Create(CultureInfo.InvariantCulture, $"{degree:F2}");
 
             string strrmc = $"GNRMC,{time},A,{latDegree},{lonDegree},{speed},{deg},{date},,,,V"; // time,date: UTC 시간 필수
             string retrmc = "$" + strrmc;
@@ -272,8 +272,8 @@ namespace NMEAGEN
             // NMEA의 각 문장(Sentence) 은 $GPRMC 또는 $GPGGA와 같은 Header 필드로 시작한다.
             // Header(6 char) + Sep(1 ,)
 
-            string latDegree = $"{Math.Abs(latitude):00.00000},{(latitude >= 0 ? 'N' : 'S')}";
-            string lonDegree = $"{Math.Abs(longitude):000.00000},{(longitude >= 0 ? 'E' : 'W')}";
+            string latDegree = string.Create(CultureInfo.InvariantCulture, $"{Math.Abs(latitude):00.00000},{(latitude >= 0 ? 'N' : 'S')}");
+            string lonDegree = string.Create(CultureInfo.InvariantCulture, $"{Math.Abs(longitude):000.00000},{(longitude >= 0 ? 'E' : 'W')}");
             string msl = $"GNGGA,{time},{latDegree},{lonDegree},2,12,0.64,26.8,M,18.6,M,,0137"; // time: UTC 시간 필수
             string nmeaMsg = "$" + msl;
             byte checksum = 0x00;
@@ -300,11 +300,11 @@ namespace NMEAGEN
             // Header(6 char) + Sep(1 ,)
 
             // 방위각 degree
-            string deg = $"{degree:F2}";
+            string deg = string.Create(CultureInfo.InvariantCulture, $"{degree:F2}");
 
             // 속력 knots, kmh
-            string knots = $"{speedkmh / 1.852:F3}";
-            string kmh = $"{speedkmh:F3}";
+            string knots = string.Create(CultureInfo.InvariantCulture, $"{speedkmh / 1.852:F3}");
+            string kmh = string.Create(CultureInfo.InvariantCulture, $"{speedkmh:F3}");
 
             string msl = $"GNVTG,{deg},T,,M,{knots},N,{kmh},K,D";
             string nmeaMsg = "$" + msl;
