@@ -14,7 +14,7 @@ namespace nmeagen
         /// Converts decimal degrees to the NMEA degrees-and-minutes form, so 37.5 gives 3730.0 and
         /// -33.25 gives -3315.0.
         /// </summary>
-        public static GPSCoord GPStoWGS84(WGS84Coord p)
+        public static GPSCoord WGS84toGPS(WGS84Coord p)
         {
             return new GPSCoord { Latitude = ToDegreeMinute(p.Latitude), Longitude = ToDegreeMinute(p.Longitude) };
         }

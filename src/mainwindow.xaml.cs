@@ -459,7 +459,7 @@ namespace NMEAGEN
 
                 // The sentences print the Latitude and Longitude of the converted GPSCoord, while
                 // the distance and heading calls keep using the WGS84Coord points.
-                GPSCoord gps = Coordinate.GPStoWGS84(coords[i]);
+                GPSCoord gps = Coordinate.WGS84toGPS(coords[i]);
 
                 double degree = 0.0;
                 // The last vertex has no next point, so its heading stays 0.
@@ -499,7 +499,7 @@ namespace NMEAGEN
 
                     string time2 = $"{utcDateTime:HHmmss}.{utcDateTime.Millisecond/10:D2}";
                     date = $"{utcDateTime:ddMMyy}";
-                    gps = Coordinate.GPStoWGS84(pos);
+                    gps = Coordinate.WGS84toGPS(pos);
 
                     rmc = GenerateRMC(time2, gps.Latitude, gps.Longitude, segSpeed[i], degree, date);
                     gga = GenerateGGA(time2, gps.Latitude, gps.Longitude);
@@ -525,7 +525,7 @@ namespace NMEAGEN
 
                         string time3 = $"{utcDateTime:HHmmss}.{utcDateTime.Millisecond/10:D2}";
                         date = $"{utcDateTime:ddMMyy}";
-                        gps = Coordinate.GPStoWGS84(pos);
+                        gps = Coordinate.WGS84toGPS(pos);
 
                         rmc = GenerateRMC(time3, gps.Latitude, gps.Longitude, segSpeed[i], degree, date);
                         gga = GenerateGGA(time3, gps.Latitude, gps.Longitude);

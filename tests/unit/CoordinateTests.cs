@@ -8,13 +8,13 @@ namespace NMEAGEN.Tests
         private static readonly WGS84Coord Seoul = new(37.5, 127.0);
 
         [Fact]
-        public void GPStoWGS84_GivesDegreesAndMinutesWithTheSignKept()
+        public void WGS84toGPS_GivesDegreesAndMinutesWithTheSignKept()
         {
-            GPSCoord north = Coordinate.GPStoWGS84(new WGS84Coord(37.5, 127.0));
+            GPSCoord north = Coordinate.WGS84toGPS(new WGS84Coord(37.5, 127.0));
             Assert.Equal(3730.0, north.Latitude, 6);
             Assert.Equal(12700.0, north.Longitude, 6);
 
-            GPSCoord south = Coordinate.GPStoWGS84(new WGS84Coord(-33.25, -70.6));
+            GPSCoord south = Coordinate.WGS84toGPS(new WGS84Coord(-33.25, -70.6));
             Assert.Equal(-3315.0, south.Latitude, 6);
             Assert.Equal(-7036.0, south.Longitude, 6);
         }
